@@ -1,0 +1,288 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Data;
+using System.Windows.Forms;
+using System.Data.SqlClient;
+
+namespace TableStructurePrint
+{
+    public partial class SqlServerDB : Form
+    {
+
+        public SqlServerDB()
+        {
+            InitializeComponent();
+        }
+
+        private string PrepareCommandCode(string tableName, string commandType)
+        {
+            DataTable datatable = new DataTable(tableName);
+            SqlDataAdapter da = null;
+            SqlCommand cm = null;
+            string str = null;
+            string str2 = null;
+            // str3 starts as a newline, so a blank line separates the Parameters.Add lines from
+            // the value lines; the Select path overwrites it.
+            string str3 = "\r\n";
+            tableName = datatable.TableName;
+            SqlCommandBuilder builder = new SqlCommandBuilder();
+            if (commandType.Equals("Proc"))
+            {
+                cm = new SqlCommand(tableName, con);
+                cm.CommandType = CommandType.StoredProcedure;
+                da = new SqlDataAdapter();
+                da.InsertCommand = cm;
+                builder.DataAdapter = da;
+                SqlCommandBuilder.DeriveParameters(cm);
+                // DeriveParameters adds "@RETURN_VALUE" for a procedure; it is removed so the
+                // generated code lists only the procedure's own parameters.
+                cm.Parameters.Remove(cm.Parameters["@RETURN_VALUE"]);
+            }
+            else
+            {
+                // The table name is wrapped in brackets with any ']' doubled, so names with spaces
+                // or a closing bracket still parse; TOP 1 keeps the query cheap because only the
+                // schema is read.
+                da = new SqlDataAdapter("Select Top 1 * from [" + tableName.Replace("]", "]]") + "]", con);
+                da.FillSchema(datatable, SchemaType.Source);
+
+                builder.DataAdapter = da;
+
+                if (commandType.Equals("Update"))
+                {
+                    try
+                    {
+                        cm = builder.GetUpdateCommand(true);
+                    }
+                    catch (Exception exception1)
+                    {   
+                        String tmp = null;
+                        // The builder throws InvalidOperationException when the table has no
+                        // primary key or unique column, so that case gets its own message; any
+                        // other failure reports its message instead.
+                        if (exception1 is InvalidOperationException)
+                        {
+                            tmp = "//Error -> Can not generate Update command for table without Primary key";
+                        }
+                        else
+                            tmp = "//Error generating Update command -> " + exception1.Message;
+                        return tmp;
+                    }
+
+                }
+                else if (commandType.Equals("Insert") || commandType.Equals("Select"))
+                    cm = builder.GetInsertCommand(true);
+                if (commandType.Equals("Select")){
+                    string wh = null; 
+                    DataColumn keycol = null;
+                    foreach (DataColumn dc in datatable.Columns)
+                    {
+                        
+                        // Builds a comma list with no leading comma: for columns Id and Name the
+                        // result is "Id,Name".
+                        wh = wh + (wh == null ? null : ",") + dc.ColumnName;
+                        
+                        // With several unique columns the last one wins and becomes the single
+                        // WHERE key.
+                        if (dc.Unique == true)
+                            keycol = dc;
+                    }
+                    wh = "Select " + wh + " From " + tableName;
+                                     
+                    if (keycol != null)
+                        wh = wh + " WHERE " + keycol.ColumnName + "=@"+keycol.ColumnName; 
+                    
+                    str = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + wh + "\", con);\r\n";
+                    if (keycol != null)
+                    {
+                        // The key parameter's SqlDbType comes from the insert command built for
+                        // "Select", which names its parameters "@" plus the column name, so the
+                        // lookup matches the key column.
+                        str2 = tableName + commandType + ".Parameters.Add(\"@" + keycol.ColumnName + "\",SqlDbType." + cm.Parameters["@" + keycol.ColumnName].SqlDbType + ");\r\n";
+                        str3 = tableName + commandType + ".Parameters[\"@" + keycol.ColumnName + "\"].Value=" + GetParseCode(cm.Parameters["@" + keycol.ColumnName]) + ";\r\n";
+                        str = str + str2 + str3;
+                    }
+                    return str;
+                }       
+            }
+            
+
+            str = cm.CommandText;
+            if (commandType.Equals("Update"))
+            {
+                // The generated UPDATE text is cut just after "WHERE ", leaving the key condition
+                // for the user to write; this assumes the builder's text contains "WHERE ", which
+                // holds because GetUpdateCommand has already succeeded.
+                str = str.Substring(0, str.IndexOf("WHERE ") + 6);
+            }
+            str = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + str + "\", con);\r\n";
+            if (commandType.Equals("Proc"))
+                str2 = tableName + commandType + ".CommandType = CommandType.StoredProcedure;\r\n";
+            foreach (SqlParameter para in cm.Parameters)
+            {
+                // Builder-made "@Original_" and "@IsNull_" parameters belong to the
+                // optimistic-concurrency WHERE clause, so they are left out of the generated code.
+                if (para.ParameterName.IndexOf("@Original_") == -1 && para.ParameterName.IndexOf("@IsNull_") == -1)
+                {
+                    // Size is appended only when nonzero, e.g. NVarChar of 50 gives ",50" and Int
+                    // gives nothing.
+                    str2 = str2 + tableName + commandType + ".Parameters.Add(\"" + para.ParameterName + "\",SqlDbType." + para.SqlDbType + (para.Size == 0 ? null : "," + para.Size) + ");\r\n";
+
+                }
+            }
+            foreach (SqlParameter para in cm.Parameters)
+            {
+                if (para.ParameterName.IndexOf("@Original_") == -1 && para.ParameterName.IndexOf("@IsNull_") == -1)
+                {
+                    // Input parameters get a value line; all other directions are emitted as
+                    // Output.
+                    if (para.Direction == ParameterDirection.Input)
+                        str3 = str3 + tableName + commandType + ".Parameters[\"" + para.ParameterName + "\"].Value=" + GetParseCode(para) + ";\r\n";
+                    else
+                        str3 = str3 + tableName + commandType + ".Parameters[\"" + para.ParameterName + "\"].Direction = ParameterDirection.Output;\r\n";
+                }
+            }
+
+
+            return (str + str2 + str3);
+        }
+
+        private string GetParseCode(SqlParameter pm)
+        {
+            string str = pm.ParameterName.Substring(1);
+            str = "txt" + (str.Substring(0,1).ToUpper()+str.Substring(1) ) + ".Text";
+            // Any type name containing "Char" stays as raw text; other types are wrapped in Parse
+            // only when DataTypes maps them, otherwise the text expression is used as is.
+            if (pm.SqlDbType.ToString().IndexOf("Char") == -1)
+            {
+                if (DataTypes.ContainsKey(pm.SqlDbType.ToString()))
+                {
+                    str = DataTypes[pm.SqlDbType.ToString()] + ".Parse(" + str + ")";
+                }
+            }
+            return (str);
+        }
+
+        private Dictionary<string, string> DataTypes = new Dictionary<string, string>();
+
+
+        /// <summary>
+        /// The map must be filled before any code is generated, since GetParseCode reads it; Add
+        /// throws if the form loads twice into the same instance.
+        /// </summary>
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            DataTypes.Add("BigInt", "Int64");
+            DataTypes.Add("VarBinary", "Byte[]");
+            DataTypes.Add("Bit", "Boolean");
+            DataTypes.Add("Char", "String");
+            DataTypes.Add("Date", "DateTime");
+            DataTypes.Add("DateTime", "DateTime");
+            DataTypes.Add("DateTime2", "DateTime");
+            DataTypes.Add("DateTimeOffset", "DateTimeOffset");
+            DataTypes.Add("Decimal", "Decimal");
+            DataTypes.Add("Float", "Double");
+            DataTypes.Add("Binary", "Byte[]");
+            DataTypes.Add("Int", "Int32");
+            DataTypes.Add("Money", "Decimal");
+            DataTypes.Add("NChar", "String");
+            DataTypes.Add("NText", "String");
+            DataTypes.Add("NVarChar", "String");
+            DataTypes.Add("Real", "Single");
+            DataTypes.Add("Timestamp", "Byte[]");
+            DataTypes.Add("SmallInt", "Int16");
+            DataTypes.Add("SmallMoney", "Decimal");
+            DataTypes.Add("Text", "String");
+            DataTypes.Add("Time", "TimeSpan");
+            DataTypes.Add("TinyInt", "Byte");
+        }
+
+        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (con != null) con.Close();
+        }
+
+        private void cmdConnect_Click(object sender, EventArgs e)
+        {
+            con = new SqlConnection(txtCOnnectionString.Text);
+            try
+            {
+                con.Open();
+                da = new SqlDataAdapter();
+                ShowTables(ref con);
+
+            }
+            catch
+            {
+                MessageBox.Show("Connection Error", "", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+
+        }
+     
+        private void ShowTables(ref SqlConnection con)
+        {
+            DataTable  dtable = con.GetSchema("Tables");
+            foreach (DataRow dr in dtable.Rows)
+            {
+                int coldsc = dg.Rows.Add();
+                
+                dg.Rows[coldsc].Cells["ColGenCode"].Value = "Gen Code";
+                dg.Rows[coldsc].Cells["ColObjectName"].Value = dr["TABLE_NAME"];
+                dg.Rows[coldsc].Cells["ColObjectType"].Value = "Table";
+            }
+            dtable = con.GetSchema("Procedures");
+            foreach (DataRow dr in dtable.Rows)
+            {
+                // Procedures whose names start with "sp_" or "fn_" are left out of the list.
+                if (!dr["SPECIFIC_NAME"].ToString().StartsWith("sp_") && !dr["SPECIFIC_NAME"].ToString().StartsWith("fn_"))
+                {
+                    int coldsc = dg.Rows.Add();
+
+                    dg.Rows[coldsc].Cells["ColGenCode"].Value = "Gen Code";
+                    dg.Rows[coldsc].Cells["ColObjectName"].Value = dr["SPECIFIC_NAME"];
+                    dg.Rows[coldsc].Cells["ColObjectType"].Value = dr["ROUTINE_TYPE"];
+                }
+            }
+            
+        }
+
+        private void dg_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
+        {
+            if (e.Control is Button)
+            {
+                MessageBox.Show(dg.CurrentCell.RowIndex.ToString());
+            }
+        }
+
+        private void dg_CellClick(object sender, DataGridViewCellEventArgs e)
+        {
+            // Column 0 is the button column; the header row has index -1 and is ignored.
+            if (e.ColumnIndex == 0 && e.RowIndex >= 0)
+            {
+                string name;
+                string type;
+                string code = null ;
+                int ri = e.RowIndex;
+                name = dg.Rows[ri].Cells[1].Value.ToString();
+                type = dg.Rows[ri].Cells[2].Value.ToString();
+                if (type.Equals("Table"))
+                {
+                    // A table yields select, insert and update blocks in this order, each
+                    // separated by a blank line; a failed update comes back as a comment line
+                    // rather than an exception.
+                    code = PrepareCommandCode(name, "Select");
+                    code = code + "\r\n" + PrepareCommandCode(name, "Insert");
+                    code = code + "\r\n" + PrepareCommandCode(name, "Update");
+                }
+                else
+                {
+                    code = PrepareCommandCode(name, "Proc");
+                }
+                t.Text=code;
+            }
+            
+        }
+            
+    }
+}

@@ -74,12 +74,10 @@ namespace TableStructurePrint
                 da = new System.Data.OleDb.OleDbDataAdapter("Select Top 1 * from " + tableName, con);
                 da.FillSchema(dt, SchemaType.Source);
                 bd.DataAdapter = da;
-                if (commandType.Equals("Update") || commandType.Equals("Select"))
+                if (commandType.Equals("Update"))
                 {
                     try
                     {
-                        // For Select this command is not used. It matters only when it fails,
-                        // because then the error text is returned in place of the select code.
                         OleDbCommand = bd.GetUpdateCommand(true);
                     }
                     catch(Exception e)
@@ -479,6 +477,7 @@ namespace TableStructurePrint
             this.Name = "OledbDB";
             this.Text = "OledbDB";
             this.Load += new System.EventHandler(this.OleDbDB_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OleDbDB_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.dg)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();

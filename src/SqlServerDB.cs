@@ -71,7 +71,7 @@ namespace TableStructurePrint
                     }
 
                 }
-                else if (commandType.Equals("Insert") || commandType.Equals("Select"))
+                else if (commandType.Equals("Insert"))
                     cm = builder.GetInsertCommand(true);
                 if (commandType.Equals("Select")){
                     string wh = null; 
@@ -96,11 +96,12 @@ namespace TableStructurePrint
                     str = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + wh + "\", con);\r\n";
                     if (keycol != null)
                     {
-                        // The key parameter's SqlDbType comes from the insert command built for
-                        // "Select", which names its parameters "@" plus the column name, so the
-                        // lookup matches the key column.
-                        str2 = tableName + commandType + ".Parameters.Add(\"@" + keycol.ColumnName + "\",SqlDbType." + cm.Parameters["@" + keycol.ColumnName].SqlDbType + ");\r\n";
-                        str3 = tableName + commandType + ".Parameters[\"@" + keycol.ColumnName + "\"].Value=" + GetParseCode(cm.Parameters["@" + keycol.ColumnName]) + ";\r\n";
+                        // The key parameter's SqlDbType comes from the delete command, whose WHERE
+                        // holds every key column as "@Original_" plus the column name; the insert
+                        // command leaves identity columns out.
+                        SqlParameter keypm = new SqlParameter("@" + keycol.ColumnName, builder.GetDeleteCommand(true).Parameters["@Original_" + keycol.ColumnName].SqlDbType);
+                        str2 = tableName + commandType + ".Parameters.Add(\"@" + keycol.ColumnName + "\",SqlDbType." + keypm.SqlDbType + ");\r\n";
+                        str3 = tableName + commandType + ".Parameters[\"@" + keycol.ColumnName + "\"].Value=" + GetParseCode(keypm) + ";\r\n";
                         str = str + str2 + str3;
                     }
                     return str;

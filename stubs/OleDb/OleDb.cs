@@ -78,11 +78,8 @@ namespace System.Data.OleDb
         // Jet's "Select Top N ..." is SQLite's "Select ... LIMIT N".
         SqliteCommand ToSqlite()
         {
-            SqliteCommand command = new SqliteCommand(Regex.Replace(CommandText, @"^\s*select\s+top\s+(\d+)\s+(.*)$", "select $2 LIMIT $1",
+            return new SqliteCommand(Regex.Replace(CommandText, @"^\s*select\s+top\s+(\d+)\s+(.*)$", "select $2 LIMIT $1",
                 RegexOptions.IgnoreCase | RegexOptions.Singleline), connection.Sqlite);
-            foreach (OleDbParameter p in parameters)
-                command.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value));
-            return command;
         }
     }
 

@@ -25,4 +25,4 @@ for i in $(seq 100); do
   (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null && break
   sleep 0.2
 done
-xvfb-run -a dotnet test tests
+timeout 1800 xvfb-run -a dotnet test tests

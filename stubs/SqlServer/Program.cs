@@ -112,12 +112,11 @@ sealed class Session
 
     void Send(byte[] message)
     {
-        for (int at = 0; at < message.Length || at == 0; at += 4088)
+        for (int at = 0; at < message.Length; at += 4088)
         {
             int length = Math.Min(4088, message.Length - at);
             stream.Write(new byte[] { 4, (byte)(at + length == message.Length ? 1 : 0), (byte)((length + 8) >> 8), (byte)(length + 8), 0, 0, ++packetId, 0 });
             stream.Write(message, at, length);
-            if (length == 0) break;
         }
     }
 

@@ -172,7 +172,7 @@ sealed class Session
         string table = select.Groups[1].Value.Replace("]]", "]");
         DataTable columns = Query("select COLUMN_NAME, DATA_TYPE, CHARACTER_MAXIMUM_LENGTH, NUMERIC_PRECISION, NUMERIC_SCALE, DATETIME_PRECISION,"
             + " IS_NULLABLE = 'YES', EXTRA like '%auto_increment%', COLUMN_KEY = 'PRI' from information_schema.COLUMNS"
-            + " where TABLE_SCHEMA = database() and TABLE_NAME = @name order by ORDINAL_POSITION", table);
+            + " where TABLE_SCHEMA = database() and TABLE_NAME = @name order by ORDINAL_POSITION", bind => bind.AddWithValue("@name", table));
         if (columns.Rows.Count == 0)
         {
             Error(w, 208, 16, "Invalid object name '" + table + "'.");
@@ -245,14 +245,8 @@ sealed class Session
         if (view.Success)
         {
             // sp_executesql: its statement runs on MariaDB against the view, with its parameters.
-            MySqlCommand command = new MySqlCommand(((string)parameters[0].Value).Replace(view.Value, "from " + Views[view.Groups[1].Value]), db);
-            foreach (KeyValuePair<string, object> p in parameters.Skip(2)) command.Parameters.AddWithValue(p.Key, p.Value);
-            using (command) using (MySqlDataReader reader = command.ExecuteReader())
-            {
-                DataTable result = new DataTable();
-                result.Load(reader);
-                Rows(w, result);
-            }
+            Rows(w, Query(((string)parameters[0].Value).Replace(view.Value, "from " + Views[view.Groups[1].Value]),
+                bind => { foreach (KeyValuePair<string, object> p in parameters.Skip(2)) bind.AddWithValue(p.Key, p.Value); }));
         }
         else if (Regex.IsMatch(procedure, @"\.\[sys\]\.\[sp_procedure_params_100_managed\]$", Ignore))
             Rows(w, ProcedureParameters((string)parameters.First(p => p.Key == "@procedure_name").Value));
@@ -275,7 +269,7 @@ sealed class Session
         DataTable parameters = Query("select r.ROUTINE_TYPE, p.PARAMETER_MODE, p.PARAMETER_NAME, p.DATA_TYPE, p.CHARACTER_MAXIMUM_LENGTH,"
             + " p.NUMERIC_PRECISION, p.NUMERIC_SCALE, p.DATETIME_PRECISION, p.ORDINAL_POSITION from information_schema.ROUTINES r"
             + " left join information_schema.PARAMETERS p on p.SPECIFIC_SCHEMA = r.ROUTINE_SCHEMA and p.SPECIFIC_NAME = r.SPECIFIC_NAME"
-            + " where r.ROUTINE_SCHEMA = database() and r.SPECIFIC_NAME = @name order by p.ORDINAL_POSITION", name);
+            + " where r.ROUTINE_SCHEMA = database() and r.SPECIFIC_NAME = @name order by p.ORDINAL_POSITION", bind => bind.AddWithValue("@name", name));
         if (parameters.Rows.Count > 0 && (string)parameters.Rows[0][0] == "PROCEDURE")
             result.Rows.Add("@RETURN_VALUE", 4, (short)SqlDbType.Int, null, 10, 0, null);
         foreach (DataRow p in parameters.Rows)
@@ -316,11 +310,12 @@ sealed class Session
         }
     }
 
-    DataTable Query(string sql, string name)
+    // Runs sql on MariaDB with the parameters that bind adds.
+    DataTable Query(string sql, Action<MySqlParameterCollection> bind)
     {
         using (MySqlCommand command = new MySqlCommand(sql, db))
         {
-            command.Parameters.AddWithValue("@name", name);
+            bind(command.Parameters);
             using (MySqlDataReader reader = command.ExecuteReader())
             {
                 DataTable result = new DataTable();
@@ -341,7 +336,7 @@ sealed class Session
             w.Write((ushort)1);
             if (c.DataType == typeof(string)) w.Write(new byte[] { 0xE7, 0x40, 0x1F }.Concat(Collation).ToArray());
             else if (c.DataType == typeof(DateTime)) w.Write(new byte[] { 0x6F, 8 });
-            else w.Write(new byte[] { 0x26, (byte)Math.Min(8, System.Runtime.InteropServices.Marshal.SizeOf(c.DataType)) });
+            else w.Write(new byte[] { 0x26, IntSize(c.DataType) });
             BVarChar(w, c.ColumnName);
         }
         foreach (DataRow row in table.Rows)
@@ -365,7 +360,7 @@ sealed class Session
                 }
                 else
                 {
-                    byte size = (byte)Math.Min(8, System.Runtime.InteropServices.Marshal.SizeOf(c.DataType));
+                    byte size = IntSize(c.DataType);
                     w.Write(size);
                     w.Write(BitConverter.GetBytes(Convert.ToInt64(value)), 0, size);
                 }
@@ -373,6 +368,8 @@ sealed class Session
         }
         Done(w, 0x10, table.Rows.Count);
     }
+
+    static byte IntSize(Type type) => (byte)Math.Min(8, System.Runtime.InteropServices.Marshal.SizeOf(type));
 
     static void NotSupported(BinaryWriter w, string request)
     {

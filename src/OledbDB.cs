@@ -70,8 +70,9 @@ namespace TableStructurePrint
             else
             {
                 
-                // Only the schema is needed, and FillSchema reads no rows.
-                da = new System.Data.OleDb.OleDbDataAdapter("Select Top 1 * from " + tableName, con);
+                // Only the schema is needed, and FillSchema reads no rows. The brackets keep a
+                // name with spaces whole.
+                da = new System.Data.OleDb.OleDbDataAdapter("Select Top 1 * from [" + tableName + "]", con);
                 da.FillSchema(dt, SchemaType.Source);
                 bd.DataAdapter = da;
                 if (commandType.Equals("Update"))
@@ -121,7 +122,7 @@ namespace TableStructurePrint
                         if(DataTypes.ContainsValue(pk.DataType.Name))
                         {
                             // Several keys share one value, so the first match in enumeration
-                            // order is used. For Int32 only "Int" matches.
+                            // order is used. For Int32 only "Integer" matches.
                             pmType = DataTypes.FirstOrDefault(x => x.Value == pk.DataType.Name).Key;
                         }
                         else
@@ -138,22 +139,23 @@ namespace TableStructurePrint
             // For Proc this is the procedure name, and the code is not a SQL statement.
             code = OleDbCommand.CommandText;
 
-            // The primary key column is not counted, because the loops below emit one parameter
-            // per non-key column.
+            // An auto-increment primary key column is not counted, because the builder leaves it
+            // out and the loops below emit one parameter per column the builder sets.
             int paramCount = dt.Columns.Count;
 
             DataColumn[] dcs = dt.PrimaryKey;
             if (dcs.Length > 0)
             {
                 pk = dcs[0];
-                paramCount--;
+                if (pk.AutoIncrement)
+                    paramCount--;
             }
             if (commandType.Equals("Update"))
             {
-                // Keeps the text up to and including "WHERE " (6 characters). This drops the
-                // builder's original-value conditions, so "UPDATE T SET a=? WHERE (...)" becomes
-                // "UPDATE T SET a=? WHERE ".
-                code = code.Substring(0, code.IndexOf("WHERE ") + 6);
+                // Keeps the text up to and including "WHERE " (6 characters) and puts the key
+                // condition in place of the builder's original-value conditions, so
+                // "UPDATE T SET a=? WHERE (...)" becomes "UPDATE T SET a=? WHERE Id=@Id".
+                code = code.Substring(0, code.IndexOf("WHERE ") + 6) + ((pk == null) ? null : pk.ColumnName + "=@" + pk.ColumnName);
             }
 
             code = "OleDbCommand " + tableName + commandType + " = new OleDbCommand(\"" + code + "\", con);\r\n";
@@ -205,8 +207,8 @@ namespace TableStructurePrint
                 i++;
 
             }
-            // The key parameter is added last, after the SET parameters, for the WHERE text cut
-            // off above.
+            // The key parameter is added last, after the SET parameters, for the key condition
+            // put in above.
             if (commandType.Equals("Update"))
             {
                 if (pk != null)
@@ -265,26 +267,26 @@ namespace TableStructurePrint
             // Dictionary.Add throws on a duplicate key, so this setup must run only once per form.
             DataTypes.Add("BigInt", "Int64");
             DataTypes.Add("VarBinary", "Byte[]");
-            DataTypes.Add("Bit", "Boolean");
+            DataTypes.Add("Boolean", "Boolean");
             DataTypes.Add("Char", "String");
             DataTypes.Add("Date", "DateTime");
             DataTypes.Add("DateTime", "DateTime");
             DataTypes.Add("DateTime2", "DateTime");
             DataTypes.Add("DateTimeOffset", "DateTimeOffset");
             DataTypes.Add("Decimal", "Decimal");
-            DataTypes.Add("Float", "Double");
+            DataTypes.Add("Double", "Double");
             DataTypes.Add("Binary", "Byte[]");
-            DataTypes.Add("Int", "Int32");
+            DataTypes.Add("Integer", "Int32");
             DataTypes.Add("Money", "Decimal");
             DataTypes.Add("NChar", "String");
             DataTypes.Add("NText", "String");
             DataTypes.Add("NVarChar", "String");
-            DataTypes.Add("Real", "Single");
+            DataTypes.Add("Single", "Single");
             DataTypes.Add("Timestamp", "Byte[]");
             DataTypes.Add("SmallInt", "Int16");
             DataTypes.Add("SmallMoney", "Decimal");
             DataTypes.Add("Text", "String");
-            DataTypes.Add("Time", "TimeSpan");
+            DataTypes.Add("DBTime", "TimeSpan");
             DataTypes.Add("TinyInt", "Byte");
         }
 
@@ -297,6 +299,8 @@ namespace TableStructurePrint
 
         private void cmdConnect_Click(object sender, EventArgs e)
         {
+            if (con != null)
+                con.Close();
             con = new System.Data.OleDb.OleDbConnection(txtCOnnectionString.Text);
             try
             {
@@ -316,6 +320,7 @@ namespace TableStructurePrint
             // Every schema row is labelled "Table" whatever its kind.
             DataTable dt = con.GetSchema("Tables");
             int r;
+            dg.Rows.Clear();
             foreach (DataRow dr in dt.Rows)
             {
                 r = dg.Rows.Add();

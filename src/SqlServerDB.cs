@@ -15,7 +15,7 @@ namespace TableStructurePrint
             InitializeComponent();
         }
 
-        private string PrepareCommandCode(string tableName, string commandType)
+        private string PrepareCommandCode(string tableName, string commandType, string schema)
         {
             DataTable datatable = new DataTable(tableName);
             SqlDataAdapter da = null;
@@ -41,10 +41,11 @@ namespace TableStructurePrint
             }
             else
             {
-                // The table name is wrapped in brackets with any ']' doubled, so names with spaces
-                // or a closing bracket still parse; TOP 1 keeps the query cheap because only the
-                // schema is read.
-                da = new SqlDataAdapter("Select Top 1 * from [" + tableName.Replace("]", "]]") + "]", con);
+                // The schema and table names are wrapped in brackets with any ']' doubled, so names
+                // with spaces or a closing bracket still parse, and a table outside the user's
+                // default schema is found; TOP 1 keeps the query cheap because only the schema is
+                // read.
+                da = new SqlDataAdapter("Select Top 1 * from [" + schema.Replace("]", "]]") + "].[" + tableName.Replace("]", "]]") + "]", con);
                 da.FillSchema(datatable, SchemaType.Source);
 
                 builder.DataAdapter = da;
@@ -112,10 +113,15 @@ namespace TableStructurePrint
             str = cm.CommandText;
             if (commandType.Equals("Update"))
             {
-                // The generated UPDATE text is cut just after "WHERE ", leaving the key condition
-                // for the user to write; this assumes the builder's text contains "WHERE ", which
-                // holds because GetUpdateCommand has already succeeded.
-                str = str.Substring(0, str.IndexOf("WHERE ") + 6);
+                // The generated UPDATE text is cut just after "WHERE ", and the first key column's
+                // condition takes the place of the builder's original-value conditions; this
+                // assumes the builder's text contains "WHERE ", which holds because
+                // GetUpdateCommand has already succeeded. An identity key is not set, so its
+                // parameter is added here, typed as its original-value parameter.
+                DataColumn keycol = datatable.PrimaryKey[0];
+                str = str.Substring(0, str.IndexOf("WHERE ") + 6) + keycol.ColumnName + "=@" + keycol.ColumnName;
+                if (!cm.Parameters.Contains("@" + keycol.ColumnName))
+                    cm.Parameters.Add("@" + keycol.ColumnName, cm.Parameters["@Original_" + keycol.ColumnName].SqlDbType);
             }
             str = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + str + "\", con);\r\n";
             if (commandType.Equals("Proc"))
@@ -153,11 +159,12 @@ namespace TableStructurePrint
         {
             string str = pm.ParameterName.Substring(1);
             str = "txt" + (str.Substring(0,1).ToUpper()+str.Substring(1) ) + ".Text";
-            // Any type name containing "Char" stays as raw text; other types are wrapped in Parse
-            // only when DataTypes maps them, otherwise the text expression is used as is.
+            // Any type name containing "Char", and any other type DataTypes maps to String, stays as
+            // raw text; other types are wrapped in Parse only when DataTypes maps them, otherwise
+            // the text expression is used as is.
             if (pm.SqlDbType.ToString().IndexOf("Char") == -1)
             {
-                if (DataTypes.ContainsKey(pm.SqlDbType.ToString()))
+                if (DataTypes.ContainsKey(pm.SqlDbType.ToString()) && DataTypes[pm.SqlDbType.ToString()] != "String")
                 {
                     str = DataTypes[pm.SqlDbType.ToString()] + ".Parse(" + str + ")";
                 }
@@ -206,6 +213,7 @@ namespace TableStructurePrint
 
         private void cmdConnect_Click(object sender, EventArgs e)
         {
+            if (con != null) con.Close();
             con = new SqlConnection(txtCOnnectionString.Text);
             try
             {
@@ -224,12 +232,14 @@ namespace TableStructurePrint
         private void ShowTables(ref SqlConnection con)
         {
             DataTable  dtable = con.GetSchema("Tables");
+            dg.Rows.Clear();
             foreach (DataRow dr in dtable.Rows)
             {
                 int coldsc = dg.Rows.Add();
                 
                 dg.Rows[coldsc].Cells["ColGenCode"].Value = "Gen Code";
                 dg.Rows[coldsc].Cells["ColObjectName"].Value = dr["TABLE_NAME"];
+                dg.Rows[coldsc].Cells["ColObjectName"].Tag = dr["TABLE_SCHEMA"];
                 dg.Rows[coldsc].Cells["ColObjectType"].Value = "Table";
             }
             dtable = con.GetSchema("Procedures");
@@ -267,18 +277,20 @@ namespace TableStructurePrint
                 int ri = e.RowIndex;
                 name = dg.Rows[ri].Cells[1].Value.ToString();
                 type = dg.Rows[ri].Cells[2].Value.ToString();
+                // The schema is kept in the name cell's Tag; procedure rows have none.
+                string schema = Convert.ToString(dg.Rows[ri].Cells[1].Tag);
                 if (type.Equals("Table"))
                 {
                     // A table yields select, insert and update blocks in this order, each
                     // separated by a blank line; a failed update comes back as a comment line
                     // rather than an exception.
-                    code = PrepareCommandCode(name, "Select");
-                    code = code + "\r\n" + PrepareCommandCode(name, "Insert");
-                    code = code + "\r\n" + PrepareCommandCode(name, "Update");
+                    code = PrepareCommandCode(name, "Select", schema);
+                    code = code + "\r\n" + PrepareCommandCode(name, "Insert", schema);
+                    code = code + "\r\n" + PrepareCommandCode(name, "Update", schema);
                 }
                 else
                 {
-                    code = PrepareCommandCode(name, "Proc");
+                    code = PrepareCommandCode(name, "Proc", schema);
                 }
                 t.Text=code;
             }

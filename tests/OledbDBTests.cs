@@ -23,7 +23,8 @@ namespace TableStructurePrint.Tests
             {
                 c.Open();
                 new SqliteCommand("create table Student (Id integer primary key autoincrement, Name varchar(50), Age int);"
-                    + "create table Note (Body text, Written datetime)", c).ExecuteNonQuery();
+                    + "create table Note (Body text, Written datetime);"
+                    + "create table [Course List] (Code int primary key, Title varchar(50), Hours int)", c).ExecuteNonQuery();
             }
             form.Show();
             Get<TextBox>(form, "txtCOnnectionString").Text = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + file;
@@ -69,8 +70,22 @@ namespace TableStructurePrint.Tests
             Assert.Contains("StudentInsert.Parameters.Add(\"Name\",OleDbType.VarWChar);\r\n"
                 + "StudentInsert.Parameters.Add(\"Age\",OleDbType.Integer);\r\n", code);
             Assert.Contains("StudentInsert.Parameters[\"Age\"].Value=Int32.Parse(txtAge.Text);\r\n", code);
-            Assert.Contains("WHERE \", con);\r\n", code);
+            Assert.Contains("\"UPDATE Student SET Name = @Name, Age = @Age WHERE Id=@Id\", con);\r\n", code);
             Assert.EndsWith("StudentUpdate.Parameters[\"@Id\"].Value=Int64.Parse(txtId.Text);\r\n", code);
+        }
+
+        // A key that is not auto-increment is among the builder's parameters, and the name has a space.
+        [Fact]
+        public void GenCodeOnTableWithPlainKey()
+        {
+            string code = GenCode(form, "Course List");
+            Assert.StartsWith("OleDbCommand Course ListSelect = new OleDbCommand(\"Select Code,Title,Hours From Course List WHERE Code=@Code\", con);\r\n"
+                + "Course ListSelect.Parameters.Add(\"@Code\",OleDbType.Integer);\r\n", code);
+            Assert.Contains("Course ListInsert.Parameters.Add(\"Hours\",OleDbType.Integer);\r\n", code);
+            Assert.Contains("Course ListInsert.Parameters[\"Hours\"].Value=Int32.Parse(txtHours.Text);\r\n", code);
+            Assert.Contains("Hours = @Hours WHERE Code=@Code\", con);\r\n", code);
+            Assert.EndsWith("Course ListUpdate.Parameters[\"Hours\"].Value=Int32.Parse(txtHours.Text);\r\n"
+                + "Course ListUpdate.Parameters[\"@Code\"].Value=Int32.Parse(txtCode.Text);\r\n", code);
         }
 
         [Fact]

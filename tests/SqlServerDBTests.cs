@@ -41,10 +41,11 @@ namespace TableStructurePrint.Tests
                 + "StudentInsert.Parameters.Add(\"@Name\",SqlDbType.VarChar);\r\n"
                 + "StudentInsert.Parameters.Add(\"@Fee\",SqlDbType.Decimal);\r\n"
                 + "StudentInsert.Parameters.Add(\"@Born\",SqlDbType.Date);\r\n", code);
-            Assert.Contains("SqlCommand StudentUpdate = new SqlCommand(\"UPDATE [Student] SET [Name] = @Name, [Fee] = @Fee, [Born] = @Born WHERE \", con);\r\n", code);
-            Assert.EndsWith("StudentUpdate.Parameters[\"@Name\"].Value=txtName.Text;\r\n"
-                + "StudentUpdate.Parameters[\"@Fee\"].Value=Decimal.Parse(txtFee.Text);\r\n"
-                + "StudentUpdate.Parameters[\"@Born\"].Value=DateTime.Parse(txtBorn.Text);\r\n", code);
+            Assert.Contains("SqlCommand StudentUpdate = new SqlCommand(\"UPDATE [Student] SET [Name] = @Name, [Fee] = @Fee, [Born] = @Born WHERE Id=@Id\", con);\r\n", code);
+            Assert.Contains("StudentUpdate.Parameters.Add(\"@Born\",SqlDbType.Date);\r\n"
+                + "StudentUpdate.Parameters.Add(\"@Id\",SqlDbType.Int);\r\n", code);
+            Assert.EndsWith("StudentUpdate.Parameters[\"@Born\"].Value=DateTime.Parse(txtBorn.Text);\r\n"
+                + "StudentUpdate.Parameters[\"@Id\"].Value=Int32.Parse(txtId.Text);\r\n", code);
         }
 
         [Fact]
@@ -53,6 +54,7 @@ namespace TableStructurePrint.Tests
             string code = GenCode(form, "Note");
             Assert.StartsWith("SqlCommand NoteSelect = new SqlCommand(\"Select Body,Written,Score From Note\", con);\r\n\r\n"
                 + "SqlCommand NoteInsert = new SqlCommand(\"INSERT INTO [Note] ([Body], [Written], [Score]) VALUES (@Body, @Written, @Score)\", con);\r\n", code);
+            Assert.Contains("NoteInsert.Parameters[\"@Body\"].Value=txtBody.Text;\r\n", code);
             Assert.Contains("NoteInsert.Parameters[\"@Score\"].Value=Double.Parse(txtScore.Text);\r\n", code);
             Assert.EndsWith("\r\n//Error -> Can not generate Update command for table without Primary key", code);
         }

@@ -159,11 +159,11 @@ sealed class Session
     }
 
     // FillSchema and SqlCommandBuilder send the form's select with SET FMTONLY ON (schema only)
-    // and SET NO_BROWSETABLE ON (key information).
+    // and SET NO_BROWSETABLE ON (key information). The database's tables make up the one schema, dbo.
     void Batch(BinaryWriter w, string sql)
     {
         Match select = Regex.Match(Regex.Replace(sql, @"\s*SET (FMTONLY|NO_BROWSETABLE) O(N|FF);\s*", " ", Ignore).Trim(),
-            @"^Select Top 1 \* from \[((?:[^\]]|\]\])+)\]$", Ignore);
+            @"^Select Top 1 \* from (?:\[dbo\]\.)?\[((?:[^\]]|\]\])+)\]$", Ignore);
         if (!select.Success || !Regex.IsMatch(sql, @"SET FMTONLY ON;", Ignore) || !Regex.IsMatch(sql, @"SET NO_BROWSETABLE ON;", Ignore))
         {
             NotSupported(w, sql);

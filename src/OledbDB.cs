@@ -47,7 +47,7 @@ namespace TableStructurePrint
         {
             DataTable dt = new DataTable(tableName);
             System.Data.OleDb.OleDbDataAdapter da = null;
-            System.Data.OleDb.OleDbCommand OleDbCommand = null;
+            System.Data.OleDb.OleDbCommand cm = null;
             string code = null;
             string pmCode = null;
             string pmValueCode = "\r\n";
@@ -57,15 +57,15 @@ namespace TableStructurePrint
             System.Data.OleDb.OleDbCommandBuilder bd = new System.Data.OleDb.OleDbCommandBuilder();
             if (commandType.Equals("Proc"))
             {
-                OleDbCommand = new System.Data.OleDb.OleDbCommand(tableName, con);
-                OleDbCommand.CommandType = CommandType.StoredProcedure;
+                cm = new System.Data.OleDb.OleDbCommand(tableName, con);
+                cm.CommandType = CommandType.StoredProcedure;
                 da = new System.Data.OleDb.OleDbDataAdapter();
-                da.InsertCommand = OleDbCommand;
+                da.InsertCommand = cm;
                 bd.DataAdapter = da;
-                System.Data.OleDb.OleDbCommandBuilder.DeriveParameters(OleDbCommand);
+                System.Data.OleDb.OleDbCommandBuilder.DeriveParameters(cm);
                 // DeriveParameters also returns the procedure's return value; removing it leaves
                 // only the arguments for the generated code.
-                OleDbCommand.Parameters.Remove(OleDbCommand.Parameters["@RETURN_VALUE"]);
+                cm.Parameters.Remove(cm.Parameters["@RETURN_VALUE"]);
             }
             else
             {
@@ -79,23 +79,23 @@ namespace TableStructurePrint
                 {
                     try
                     {
-                        OleDbCommand = bd.GetUpdateCommand(true);
+                        cm = bd.GetUpdateCommand(true);
                     }
                     catch(Exception e)
                     {
-                        string s = null;
+                        string message = null;
                         // The builder throws InvalidOperationException when the table has no key.
                         // The message is returned as a comment line so the output still pastes
                         // cleanly.
                         if (e is System.InvalidOperationException)
-                            s = "//Error -> Can not generate Update command for table without Primary key";
+                            message = "//Error -> Can not generate Update command for table without Primary key";
                         else
-                            s = "//Error generating Update command -> " + e.Message;
-                        return s;
+                            message = "//Error generating Update command -> " + e.Message;
+                        return message;
                     }
                 }
                 else if (commandType.Equals("Insert"))
-                    OleDbCommand = bd.GetInsertCommand(true);
+                    cm = bd.GetInsertCommand(true);
 
                 if(commandType.Equals("Select"))
                 {
@@ -137,7 +137,7 @@ namespace TableStructurePrint
                 }
             }
             // For Proc this is the procedure name, and the code is not a SQL statement.
-            code = OleDbCommand.CommandText;
+            code = cm.CommandText;
 
             // An auto-increment primary key column is not counted, because the builder leaves it
             // out and the loops below emit one parameter per column the builder sets.
@@ -164,7 +164,7 @@ namespace TableStructurePrint
 
             int i = 0;
             System.Data.OleDb.OleDbParameter pm;
-            foreach (object o in OleDbCommand.Parameters)
+            foreach (object o in cm.Parameters)
             {
                 pm = (System.Data.OleDb.OleDbParameter)o;
                 // i counts every parameter, including filtered ones. Parameters after the first
@@ -185,7 +185,7 @@ namespace TableStructurePrint
             }
             i = 0;
             // Same counting as the first pass, so each value line matches an Add line above.
-            foreach (object o in OleDbCommand.Parameters)
+            foreach (object o in cm.Parameters)
             {
                 pm = (System.Data.OleDb.OleDbParameter)o;
                 if (i == paramCount)

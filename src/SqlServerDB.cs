@@ -20,11 +20,11 @@ namespace TableStructurePrint
             DataTable datatable = new DataTable(tableName);
             SqlDataAdapter da = null;
             SqlCommand cm = null;
-            string str = null;
-            string str2 = null;
-            // str3 starts as a newline, so a blank line separates the Parameters.Add lines from
-            // the value lines; the Select path overwrites it.
-            string str3 = "\r\n";
+            string code = null;
+            string pmCode = null;
+            // pmValueCode starts as a newline, so a blank line separates the Parameters.Add lines
+            // from the value lines; the Select path overwrites it.
+            string pmValueCode = "\r\n";
             tableName = datatable.TableName;
             SqlCommandBuilder builder = new SqlCommandBuilder();
             if (commandType.Equals("Proc"))
@@ -56,61 +56,61 @@ namespace TableStructurePrint
                     {
                         cm = builder.GetUpdateCommand(true);
                     }
-                    catch (Exception exception1)
+                    catch (Exception e)
                     {   
-                        String tmp = null;
+                        String message = null;
                         // The builder throws InvalidOperationException when the table has no
                         // primary key or unique column, so that case gets its own message; any
                         // other failure reports its message instead.
-                        if (exception1 is InvalidOperationException)
+                        if (e is InvalidOperationException)
                         {
-                            tmp = "//Error -> Can not generate Update command for table without Primary key";
+                            message = "//Error -> Can not generate Update command for table without Primary key";
                         }
                         else
-                            tmp = "//Error generating Update command -> " + exception1.Message;
-                        return tmp;
+                            message = "//Error generating Update command -> " + e.Message;
+                        return message;
                     }
 
                 }
                 else if (commandType.Equals("Insert"))
                     cm = builder.GetInsertCommand(true);
                 if (commandType.Equals("Select")){
-                    string wh = null; 
+                    string columns = null; 
                     DataColumn keycol = null;
                     foreach (DataColumn dc in datatable.Columns)
                     {
                         
                         // Builds a comma list with no leading comma: for columns Id and Name the
                         // result is "Id,Name".
-                        wh = wh + (wh == null ? null : ",") + dc.ColumnName;
+                        columns = columns + (columns == null ? null : ",") + dc.ColumnName;
                         
                         // With several unique columns the last one wins and becomes the single
                         // WHERE key.
                         if (dc.Unique == true)
                             keycol = dc;
                     }
-                    wh = "Select " + wh + " From " + tableName;
+                    columns = "Select " + columns + " From " + tableName;
                                      
                     if (keycol != null)
-                        wh = wh + " WHERE " + keycol.ColumnName + "=@"+keycol.ColumnName; 
+                        columns = columns + " WHERE " + keycol.ColumnName + "=@"+keycol.ColumnName; 
                     
-                    str = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + wh + "\", con);\r\n";
+                    code = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + columns + "\", con);\r\n";
                     if (keycol != null)
                     {
                         // The key parameter's SqlDbType comes from the delete command, whose WHERE
                         // holds every key column as "@Original_" plus the column name; the insert
                         // command leaves identity columns out.
                         SqlParameter keypm = new SqlParameter("@" + keycol.ColumnName, builder.GetDeleteCommand(true).Parameters["@Original_" + keycol.ColumnName].SqlDbType);
-                        str2 = tableName + commandType + ".Parameters.Add(\"@" + keycol.ColumnName + "\",SqlDbType." + keypm.SqlDbType + ");\r\n";
-                        str3 = tableName + commandType + ".Parameters[\"@" + keycol.ColumnName + "\"].Value=" + GetParseCode(keypm) + ";\r\n";
-                        str = str + str2 + str3;
+                        pmCode = tableName + commandType + ".Parameters.Add(\"@" + keycol.ColumnName + "\",SqlDbType." + keypm.SqlDbType + ");\r\n";
+                        pmValueCode = tableName + commandType + ".Parameters[\"@" + keycol.ColumnName + "\"].Value=" + GetParseCode(keypm) + ";\r\n";
+                        code = code + pmCode + pmValueCode;
                     }
-                    return str;
+                    return code;
                 }       
             }
             
 
-            str = cm.CommandText;
+            code = cm.CommandText;
             if (commandType.Equals("Update"))
             {
                 // The generated UPDATE text is cut just after "WHERE ", and the first key column's
@@ -119,13 +119,13 @@ namespace TableStructurePrint
                 // GetUpdateCommand has already succeeded. An identity key is not set, so its
                 // parameter is added here, typed as its original-value parameter.
                 DataColumn keycol = datatable.PrimaryKey[0];
-                str = str.Substring(0, str.IndexOf("WHERE ") + 6) + keycol.ColumnName + "=@" + keycol.ColumnName;
+                code = code.Substring(0, code.IndexOf("WHERE ") + 6) + keycol.ColumnName + "=@" + keycol.ColumnName;
                 if (!cm.Parameters.Contains("@" + keycol.ColumnName))
                     cm.Parameters.Add("@" + keycol.ColumnName, cm.Parameters["@Original_" + keycol.ColumnName].SqlDbType);
             }
-            str = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + str + "\", con);\r\n";
+            code = "SqlCommand " + tableName + commandType + " = new SqlCommand(\"" + code + "\", con);\r\n";
             if (commandType.Equals("Proc"))
-                str2 = tableName + commandType + ".CommandType = CommandType.StoredProcedure;\r\n";
+                pmCode = tableName + commandType + ".CommandType = CommandType.StoredProcedure;\r\n";
             foreach (SqlParameter para in cm.Parameters)
             {
                 // Builder-made "@Original_" and "@IsNull_" parameters belong to the
@@ -134,7 +134,7 @@ namespace TableStructurePrint
                 {
                     // Size is appended only when nonzero, e.g. NVarChar of 50 gives ",50" and Int
                     // gives nothing.
-                    str2 = str2 + tableName + commandType + ".Parameters.Add(\"" + para.ParameterName + "\",SqlDbType." + para.SqlDbType + (para.Size == 0 ? null : "," + para.Size) + ");\r\n";
+                    pmCode = pmCode + tableName + commandType + ".Parameters.Add(\"" + para.ParameterName + "\",SqlDbType." + para.SqlDbType + (para.Size == 0 ? null : "," + para.Size) + ");\r\n";
 
                 }
             }
@@ -145,20 +145,20 @@ namespace TableStructurePrint
                     // Input parameters get a value line; all other directions are emitted as
                     // Output.
                     if (para.Direction == ParameterDirection.Input)
-                        str3 = str3 + tableName + commandType + ".Parameters[\"" + para.ParameterName + "\"].Value=" + GetParseCode(para) + ";\r\n";
+                        pmValueCode = pmValueCode + tableName + commandType + ".Parameters[\"" + para.ParameterName + "\"].Value=" + GetParseCode(para) + ";\r\n";
                     else
-                        str3 = str3 + tableName + commandType + ".Parameters[\"" + para.ParameterName + "\"].Direction = ParameterDirection.Output;\r\n";
+                        pmValueCode = pmValueCode + tableName + commandType + ".Parameters[\"" + para.ParameterName + "\"].Direction = ParameterDirection.Output;\r\n";
                 }
             }
 
 
-            return (str + str2 + str3);
+            return (code + pmCode + pmValueCode);
         }
 
         private string GetParseCode(SqlParameter pm)
         {
-            string str = pm.ParameterName.Substring(1);
-            str = "txt" + (str.Substring(0,1).ToUpper()+str.Substring(1) ) + ".Text";
+            string pvalue = pm.ParameterName.Substring(1);
+            pvalue = "txt" + (pvalue.Substring(0,1).ToUpper()+pvalue.Substring(1) ) + ".Text";
             // Any type name containing "Char", and any other type DataTypes maps to String, stays as
             // raw text; other types are wrapped in Parse only when DataTypes maps them, otherwise
             // the text expression is used as is.
@@ -166,10 +166,10 @@ namespace TableStructurePrint
             {
                 if (DataTypes.ContainsKey(pm.SqlDbType.ToString()) && DataTypes[pm.SqlDbType.ToString()] != "String")
                 {
-                    str = DataTypes[pm.SqlDbType.ToString()] + ".Parse(" + str + ")";
+                    pvalue = DataTypes[pm.SqlDbType.ToString()] + ".Parse(" + pvalue + ")";
                 }
             }
-            return (str);
+            return (pvalue);
         }
 
         private Dictionary<string, string> DataTypes = new Dictionary<string, string>();
@@ -235,12 +235,12 @@ namespace TableStructurePrint
             dg.Rows.Clear();
             foreach (DataRow dr in dtable.Rows)
             {
-                int coldsc = dg.Rows.Add();
+                int r = dg.Rows.Add();
                 
-                dg.Rows[coldsc].Cells["ColGenCode"].Value = "Gen Code";
-                dg.Rows[coldsc].Cells["ColObjectName"].Value = dr["TABLE_NAME"];
-                dg.Rows[coldsc].Cells["ColObjectName"].Tag = dr["TABLE_SCHEMA"];
-                dg.Rows[coldsc].Cells["ColObjectType"].Value = "Table";
+                dg.Rows[r].Cells["ColGenCode"].Value = "Gen Code";
+                dg.Rows[r].Cells["ColObjectName"].Value = dr["TABLE_NAME"];
+                dg.Rows[r].Cells["ColObjectName"].Tag = dr["TABLE_SCHEMA"];
+                dg.Rows[r].Cells["ColObjectType"].Value = "Table";
             }
             dtable = con.GetSchema("Procedures");
             foreach (DataRow dr in dtable.Rows)
@@ -248,11 +248,11 @@ namespace TableStructurePrint
                 // Procedures whose names start with "sp_" or "fn_" are left out of the list.
                 if (!dr["SPECIFIC_NAME"].ToString().StartsWith("sp_") && !dr["SPECIFIC_NAME"].ToString().StartsWith("fn_"))
                 {
-                    int coldsc = dg.Rows.Add();
+                    int r = dg.Rows.Add();
 
-                    dg.Rows[coldsc].Cells["ColGenCode"].Value = "Gen Code";
-                    dg.Rows[coldsc].Cells["ColObjectName"].Value = dr["SPECIFIC_NAME"];
-                    dg.Rows[coldsc].Cells["ColObjectType"].Value = dr["ROUTINE_TYPE"];
+                    dg.Rows[r].Cells["ColGenCode"].Value = "Gen Code";
+                    dg.Rows[r].Cells["ColObjectName"].Value = dr["SPECIFIC_NAME"];
+                    dg.Rows[r].Cells["ColObjectType"].Value = dr["ROUTINE_TYPE"];
                 }
             }
             

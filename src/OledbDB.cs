@@ -163,10 +163,8 @@ namespace TableStructurePrint
                 pmCode = tableName + commandType + ".CommandType = CommandType.StoredProcedure;\r\n";
 
             int i = 0;
-            System.Data.OleDb.OleDbParameter pm;
-            foreach (object o in cm.Parameters)
+            foreach (System.Data.OleDb.OleDbParameter pm in cm.Parameters)
             {
-                pm = (System.Data.OleDb.OleDbParameter)o;
                 // i counts every parameter, including filtered ones. Parameters after the first
                 // paramCount belong to the builder's WHERE clause and are not emitted.
                 if (i == paramCount)
@@ -185,9 +183,8 @@ namespace TableStructurePrint
             }
             i = 0;
             // Same counting as the first pass, so each value line matches an Add line above.
-            foreach (object o in cm.Parameters)
+            foreach (System.Data.OleDb.OleDbParameter pm in cm.Parameters)
             {
-                pm = (System.Data.OleDb.OleDbParameter)o;
                 if (i == paramCount)
                 {
                     break;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using System.Data.SqlClient;
@@ -86,7 +85,7 @@ namespace TableStructurePrint
                         
                         // With several unique columns the last one wins and becomes the single
                         // WHERE key.
-                        if (dc.Unique == true)
+                        if (dc.Unique)
                             keycol = dc;
                     }
                     columns = "Select " + columns + " From " + tableName;
@@ -152,13 +151,13 @@ namespace TableStructurePrint
             }
 
 
-            return (code + pmCode + pmValueCode);
+            return code + pmCode + pmValueCode;
         }
 
         private string GetParseCode(SqlParameter pm)
         {
             string pvalue = pm.ParameterName.Substring(1);
-            pvalue = "txt" + (pvalue.Substring(0,1).ToUpper()+pvalue.Substring(1) ) + ".Text";
+            pvalue = "txt" + pvalue.Substring(0,1).ToUpper() + pvalue.Substring(1) + ".Text";
             // Any type name containing "Char", and any other type DataTypes maps to String, stays as
             // raw text; other types are wrapped in Parse only when DataTypes maps them, otherwise
             // the text expression is used as is.
@@ -169,7 +168,7 @@ namespace TableStructurePrint
                     pvalue = DataTypes[pm.SqlDbType.ToString()] + ".Parse(" + pvalue + ")";
                 }
             }
-            return (pvalue);
+            return pvalue;
         }
 
         private Dictionary<string, string> DataTypes = new Dictionary<string, string>();

@@ -331,17 +331,15 @@ namespace TableStructurePrint
 
         private void dg_CellClick(object sender, DataGridViewCellEventArgs e)
         {
-            // Column 0 is the button column, by the AddRange order in InitializeComponent. A
-            // RowIndex of -1 is the header row.
-            if (e.ColumnIndex == 0 && e.RowIndex >= 0)
+            // Only the button column acts. A RowIndex of -1 is the header row.
+            if (e.ColumnIndex == ColGenCode.Index && e.RowIndex >= 0)
             {
 
                 string code = null;
 
                 int rn = e.RowIndex;
-                // Cells 1 and 2 are the name and type columns, by the same column order.
-                string tableName = dg.Rows[rn].Cells[1].Value.ToString();
-                string tableType = dg.Rows[rn].Cells[2].Value.ToString();
+                string tableName = dg.Rows[rn].Cells["ColObjectName"].Value.ToString();
+                string tableType = dg.Rows[rn].Cells["ColObjectType"].Value.ToString();
 
                 // ShowTables writes only "Table", so the Proc branch runs only for rows with
                 // another type.

@@ -267,17 +267,17 @@ namespace TableStructurePrint
 
         private void dg_CellClick(object sender, DataGridViewCellEventArgs e)
         {
-            // Column 0 is the button column; the header row has index -1 and is ignored.
-            if (e.ColumnIndex == 0 && e.RowIndex >= 0)
+            // Only the button column acts; the header row has index -1 and is ignored.
+            if (e.ColumnIndex == ColGenCode.Index && e.RowIndex >= 0)
             {
                 string name;
                 string type;
                 string code = null ;
                 int ri = e.RowIndex;
-                name = dg.Rows[ri].Cells[1].Value.ToString();
-                type = dg.Rows[ri].Cells[2].Value.ToString();
+                name = dg.Rows[ri].Cells["ColObjectName"].Value.ToString();
+                type = dg.Rows[ri].Cells["ColObjectType"].Value.ToString();
                 // The schema is kept in the name cell's Tag; procedure rows have none.
-                string schema = Convert.ToString(dg.Rows[ri].Cells[1].Tag);
+                string schema = Convert.ToString(dg.Rows[ri].Cells["ColObjectName"].Tag);
                 if (type.Equals("Table"))
                 {
                     // A table yields select, insert and update blocks in this order, each

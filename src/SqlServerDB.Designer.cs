@@ -28,7 +28,7 @@ namespace TableStructurePrint
         /// </summary>
         private void InitializeComponent()
         {
-            System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle2 = new System.Windows.Forms.DataGridViewCellStyle();
+            System.Windows.Forms.DataGridViewCellStyle genCodeStyle = new System.Windows.Forms.DataGridViewCellStyle();
             this.t = new System.Windows.Forms.TextBox();
             this.label1 = new System.Windows.Forms.Label();
             this.txtCOnnectionString = new System.Windows.Forms.TextBox();
@@ -94,9 +94,9 @@ namespace TableStructurePrint
             // 
             // ColGenCode
             // 
-            dataGridViewCellStyle2.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
-            dataGridViewCellStyle2.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(128)))), ((int)(((byte)(128)))));
-            this.ColGenCode.DefaultCellStyle = dataGridViewCellStyle2;
+            genCodeStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
+            genCodeStyle.BackColor = System.Drawing.Color.FromArgb(255, 128, 128);
+            this.ColGenCode.DefaultCellStyle = genCodeStyle;
             this.ColGenCode.HeaderText = "Action";
             this.ColGenCode.Name = "ColGenCode";
             // 
